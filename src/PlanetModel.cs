@@ -112,13 +112,14 @@ public class PlanetModel : MonoBehaviour {
 
     /// <summary>
     /// Capped at five asteroids. The template was deactivated in Start, so the copies made here
-    /// start inactive.
+    /// are activated, as NewPlanet does.
     /// </summary>
     public void NewAsteroid() {
         if (asteroids.Count < 5) {
             GameObject ago = Object.Instantiate(AsteroidTemplate);
             Asteroid asteroid = ago.GetComponent<Asteroid>();
             ago.transform.Translate(200, 0, 0);
+            ago.SetActive(true);
             asteroids.Add(asteroid);
         }
     }

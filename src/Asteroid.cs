@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Asteroid : MonoBehaviour {
+
+    public float ice;
+    public float rock;
+}
