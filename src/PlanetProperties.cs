@@ -105,7 +105,7 @@ public class PlanetProperties : MonoBehaviour {
     /// </summary>
     public void Close(bool all) {
         if (visPanel != null) {
-            MoveTo mt = visPanel.gameObject.GetComponent<MoveTo>();
+            MoveTo mt = visPanel.GetComponent<MoveTo>();
             mt.TargetPosition = new Vector3(100, -375, 0);
             mt.TargetRotation = new Vector3(0, -135, 0);
             mt.StartMove();

@@ -37,7 +37,6 @@ namespace UnityEngine {
         private readonly List<Component> components = new List<Component>();
         public bool activeSelf { get; private set; } = true;
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name) {
             this.name = name;
